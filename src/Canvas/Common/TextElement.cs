@@ -1,0 +1,6 @@
+namespace ProspectDirector.Core.Canvas.Common
+{
+    public class TextElement : Element
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProspectDirector.Core.Canvas
+{
+    public class Element
+    {
+        public Attributes Attributes { get; } = new Attributes();
+    }
+}

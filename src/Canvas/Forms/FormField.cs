@@ -1,0 +1,6 @@
+namespace ProspectDirector.Core.Canvas.Forms
+{
+    public class FormField : Element
+    {
+    }
+}
