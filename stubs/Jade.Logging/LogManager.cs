@@ -1,7 +1,5 @@
 // Stand-in for the Jade.Logging library, which no registry serves: only the members that the
 // upgrade steps use. Its loggers write nothing.
-using System;
-
 namespace Jade.Logging
 {
     public interface ILog
