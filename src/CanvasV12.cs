@@ -150,9 +150,9 @@ namespace ProspectDirector.Tools.PDDBX
             }
             else
             {
-                // Otherwise the sides are written in top, right, bottom, left order, with "0" kept
-                // unitless, e.g. 5, 0, 5, 10 gives "5px 0 5px 10px".
-                if (String.Equals(t, "0"))
+                // Otherwise the sides are written in top, right, bottom, left order, with "0" or an
+                // absent side written as a unitless "0", e.g. 5, 0, 5, 10 gives "5px 0 5px 10px".
+                if (t == null || String.Equals(t, "0"))
                 {
                     newValue = "0";
                 }
@@ -161,7 +161,7 @@ namespace ProspectDirector.Tools.PDDBX
                     newValue = t + "px";
                 }
 
-                if (String.Equals(r, "0"))
+                if (r == null || String.Equals(r, "0"))
                 {
                     newValue += " 0";
                 }
@@ -170,7 +170,7 @@ namespace ProspectDirector.Tools.PDDBX
                     newValue += " " + r + "px";
                 }
 
-                if (String.Equals(b, "0"))
+                if (b == null || String.Equals(b, "0"))
                 {
                     newValue += " 0";
                 }
@@ -179,7 +179,7 @@ namespace ProspectDirector.Tools.PDDBX
                     newValue += " " + b + "px";
                 }
 
-                if (String.Equals(l, "0"))
+                if (l == null || String.Equals(l, "0"))
                 {
                     newValue += " 0";
                 }

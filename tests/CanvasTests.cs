@@ -54,12 +54,12 @@ namespace ProspectDirector.Tools.PDDBX.Tests
         public void CanvasV12UpgradesOnlyMatchingValuesAndRehashesOnlyChangedDocuments()
         {
             var id = Insert("<DocumentContent><MarkupElement BorderWidth=\"0\" /><MarkupElement BorderWidth=\"2px\" /><Element BorderWidth=\"2\" />"
-                + "<TextElement /><TextElement PaddingTop=\"5\" PaddingRight=\"0\" PaddingBottom=\"5\" PaddingLeft=\"10\" /><TextElement Padding=\"1px\" PaddingTop=\"5\" /></DocumentContent>");
+                + "<TextElement /><TextElement PaddingTop=\"5\" PaddingRight=\"0\" PaddingBottom=\"5\" PaddingLeft=\"10\" /><TextElement PaddingTop=\"4\" /><TextElement Padding=\"1px\" PaddingTop=\"5\" /></DocumentContent>");
             const String unchanged = "<DocumentContent Hash=\"stale\"><TextElement Padding=\"0\" /></DocumentContent>";
             var same = Insert(unchanged);
             Program.Main(new[] { "CanvasV12" });
             Assert.Equal("<DocumentContent><MarkupElement BorderWidth=\"0\" /><MarkupElement BorderWidth=\"2px\" /><Element BorderWidth=\"2\" /><TextElement Padding=\"0\" />"
-                + "<TextElement PaddingTop=\"5\" PaddingRight=\"0\" PaddingBottom=\"5\" PaddingLeft=\"10\" Padding=\"5px 0 5px 10px\" /><TextElement Padding=\"1px\" PaddingTop=\"5\" /></DocumentContent>", Unhashed(Read(id)));
+                + "<TextElement PaddingTop=\"5\" PaddingRight=\"0\" PaddingBottom=\"5\" PaddingLeft=\"10\" Padding=\"5px 0 5px 10px\" /><TextElement PaddingTop=\"4\" Padding=\"4px 0 0 0\" /><TextElement Padding=\"1px\" PaddingTop=\"5\" /></DocumentContent>", Unhashed(Read(id)));
             Assert.Equal(unchanged, Read(same));
         }
 
